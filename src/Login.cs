@@ -825,6 +825,7 @@ public class Login : MonoBehaviour
         {
             answerConnect = false;
             PlayerPrefs.SetString("autologin", prov);//записываем в настройки автоавторизацию.
+            PlayerPrefs.SetInt("firstgame", 1);//следующий запуск входит сам
             if (evts.GetBool("new"))//новый пользователь
             {
                 login_ = evts.GetUtfString("login");
