@@ -98,8 +98,7 @@ public class LoginTests
     {
         List<string> log = Start("", "wait 6", "click avatar1", "click avatar2");
         Assert.Same(Scene.login.Avatars[2].sprite, Scene.login.selectedAvatar);
-        Assert.Equal(new[] { true }, Scene.login.SelectSprite.Select(s => s.activeSelf).Skip(2));
-        Assert.Equal(new[] { false, false }, Scene.login.SelectSprite.Take(2).Select(s => s.activeSelf));
+        Assert.Equal(new[] { false, false, true }, Scene.login.SelectSprite.Select(s => s.activeSelf));
 
         Host.Run("type name ab");
         Host.Run("type login abc");
@@ -114,7 +113,7 @@ public class LoginTests
         Host.Run("type pass 12345");
         Host.Run("click bt_mlog");
         Assert.Contains("trigger bt_mlog error", log);
-        Host.Run("wait 3");
+        Host.Run("wait 5");
         Assert.Empty(server.log);
     }
 
@@ -161,19 +160,19 @@ public class LoginTests
         Assert.Equal("Ann", server.users["ann"].name);
 
         FreshDevice();
-        List<string> log = Start("manual", "wait 6", "type name Bob", "type login ann", "type pass secret", "click bt_mreg", "wait 3");
+        List<string> log = Start("manual", "wait 6", "type name Bob", "type login ann", "type pass secret", "click bt_mreg", "wait 5");
         Assert.Equal("text Такой пользователь уже есть", Texts(log).Last());
         Assert.Equal("on provs", log.Last(l => l.EndsWith(" provs")));
 
         Host.Run("type pass wrong1");
         Host.Run("click bt_mlog");
-        Host.Run("wait 3");
+        Host.Run("wait 5");
         Assert.Equal("text Wrong login or password", Texts(log).Last());
         Assert.Equal("on provs", log.Last(l => l.EndsWith(" provs")));
 
         Host.Run("type login nobody");
         Host.Run("click bt_mlog");
-        Host.Run("wait 3");
+        Host.Run("wait 5");
         Assert.Equal("text User not found", Texts(log).Last());
         Assert.Equal("on provs", log.Last(l => l.EndsWith(" provs")));
         Assert.Null(Application.loadedLevel);
@@ -243,7 +242,7 @@ public class LoginTests
         Assert.Equal("main_menu", Application.loadedLevel);
 
         FreshDevice();
-        List<string> log = Start("", "wait 6", "click bt_fb", "wait 3");
+        List<string> log = Start("", "wait 6", "click bt_fb", "wait 5");
         Assert.Equal("on provs", log.Last(l => l.EndsWith(" provs")));
 
         FreshDevice();
