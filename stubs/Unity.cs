@@ -312,13 +312,11 @@ namespace UnityEngine
     // загрузка по http или file; isDone только при удачной загрузке
     public class WWW
     {
-        public string url;
         public bool isDone;
         byte[] bytes;
 
         public WWW(string url)
         {
-            this.url = url;
             try
             {
                 bytes = url.StartsWith("file:") ? File.ReadAllBytes(new Uri(url).LocalPath) : new HttpClient().GetByteArrayAsync(url).Result;
