@@ -243,14 +243,22 @@ public class GK_Player
 
 public static class GameCenterManager
 {
+    static Account account;
+    static GK_Player player;
+
+    // игрок собирается (и фото грузится) один раз на вошедший аккаунт
     public static GK_Player Player
     {
         get
         {
             Account a = Accounts.Get("gamecenter");
-            if (a == null) return null;
-            WWW photo = new WWW(a.photo);
-            return new GK_Player { Alias = a.name, Id = a.id, SmallPhoto = photo.isDone ? photo.texture : null };
+            if (a != account)
+            {
+                account = a;
+                WWW photo = a == null ? null : new WWW(a.photo);
+                player = a == null ? null : new GK_Player { Alias = a.name, Id = a.id, SmallPhoto = photo.isDone ? photo.texture : null };
+            }
+            return player;
         }
     }
 
