@@ -24,6 +24,7 @@ public class LoginTests
         Accounts.signedIn.Clear();
         Application.systemLanguage = SystemLanguage.English;
         mt.isGplus = false;
+        mt.isGameCenter = false;
     }
 
     List<string> Start(string mode, params string[] commands)
@@ -281,6 +282,11 @@ public class LoginTests
         User user = server.users["gios_idG_1"];
         Assert.Equal("Kate", user.name);
         Assert.Equal(File.ReadAllBytes(path), user.photo);
+        Assert.Equal("main_menu", Application.loadedLevel);
+
+        server.log.Clear();
+        Start("", "account gamecenter G:1 -- Kate", "wait 20");
+        Assert.Equal("login gios_idG_1", server.log[0]);
         Assert.Equal("main_menu", Application.loadedLevel);
     }
 
