@@ -42,6 +42,15 @@ public class LoginTests
         return Engine.log;
     }
 
+    // следующий запуск: первым запросом на сервер входит login, и грузится main_menu
+    void LaterStartSignsIn(string login, string mode, params string[] commands)
+    {
+        server.log.Clear();
+        Start(mode, commands);
+        Assert.Equal("login " + login, server.log[0]);
+        Assert.Equal("main_menu", Application.loadedLevel);
+    }
+
     // картинка в файле, адрес file://
     static string Photo(int width, int height, out string path)
     {
@@ -138,18 +147,12 @@ public class LoginTests
     public void LaterStartSignsInBySavedProvider()
     {
         Start("", "wait 6", "type guest Ann", "click bt_guest", "wait 20");
-        server.log.Clear();
-        Start("", "wait 20");
-        Assert.Equal("main_menu", Application.loadedLevel);
-        Assert.Equal("login guest1", server.log[0]);
+        LaterStartSignsIn("guest1", "", "wait 20");
 
         FreshDevice();
         Start("manual", "wait 6", "type name Ann", "type login ann", "type pass secret", "click bt_mreg", "wait 20");
         Assert.Equal("main_menu", Application.loadedLevel);
-        server.log.Clear();
-        Start("manual", "wait 20");
-        Assert.Equal("main_menu", Application.loadedLevel);
-        Assert.Equal("login ann", server.log[0]);
+        LaterStartSignsIn("ann", "manual", "wait 20");
         Assert.Equal(2, server.users.Count);
     }
 
@@ -222,10 +225,7 @@ public class LoginTests
         Assert.Equal(File.ReadAllBytes(path), user.photo);
         Assert.Equal("main_menu", Application.loadedLevel);
 
-        server.log.Clear();
-        Start("", "wait 20");
-        Assert.Equal("login vk_id77", server.log[0]);
-        Assert.Equal("main_menu", Application.loadedLevel);
+        LaterStartSignsIn("vk_id77", "", "wait 20");
 
         Accounts.signedIn.Clear();
         List<string> log = Start("", "wait 20");
@@ -247,10 +247,7 @@ public class LoginTests
         Assert.Equal("on provs", log.Last(l => l.EndsWith(" provs")));
 
         FreshDevice();
-        server.log.Clear();
-        Start("facebook", "account fb 5 -- Anna", "wait 20");
-        Assert.Equal("login fb_id5", server.log[0]);
-        Assert.Equal("main_menu", Application.loadedLevel);
+        LaterStartSignsIn("fb_id5", "facebook", "account fb 5 -- Anna", "wait 20");
     }
 
     [Fact]
@@ -264,10 +261,7 @@ public class LoginTests
         Assert.Equal("main_menu", Application.loadedLevel);
 
         mt.isGplus = false;
-        server.log.Clear();
-        Start("", "account gplus 42 -- Oleg", "wait 20");
-        Assert.Equal("login g_id42", server.log[0]);
-        Assert.Equal("main_menu", Application.loadedLevel);
+        LaterStartSignsIn("g_id42", "", "account gplus 42 -- Oleg", "wait 20");
     }
 
     [Fact]
@@ -284,10 +278,7 @@ public class LoginTests
         Assert.Equal(File.ReadAllBytes(path), user.photo);
         Assert.Equal("main_menu", Application.loadedLevel);
 
-        server.log.Clear();
-        Start("", "account gamecenter G:1 -- Kate", "wait 20");
-        Assert.Equal("login gios_idG_1", server.log[0]);
-        Assert.Equal("main_menu", Application.loadedLevel);
+        LaterStartSignsIn("gios_idG_1", "", "account gamecenter G:1 -- Kate", "wait 20");
     }
 
     [Fact]
