@@ -90,9 +90,10 @@ namespace Sfs2X
             writer.WriteLine("{\"cmd\":\"" + request.cmd + "\",\"params\":" + request.data.ToJson() + "}");
         }
 
+        // только то, что пришло до вызова: ответы на отправленное сейчас ждут следующего кадра
         public void ProcessEvents()
         {
-            while (events.TryDequeue(out BaseEvent evt))
+            for (int n = events.Count; n > 0 && events.TryDequeue(out BaseEvent evt); n--)
             {
                 if (listeners.TryGetValue(evt.type, out EventListenerDelegate listener)) listener(evt);
             }
