@@ -705,7 +705,7 @@ public class Login : MonoBehaviour
             }
         }
 
-        if(autoLogin == "guest")
+        if(autoLogin == "guest" & !forceGuest)
         {
             loginGuest();
         }
@@ -1091,7 +1091,7 @@ public class Login : MonoBehaviour
     {
         WWW www = new WWW(Uri.EscapeUriString(url));
         yield return www;
-        if (www.isDone)
+        if (string.IsNullOrEmpty(www.error))
         {         
             Texture2D tt = QuadTexture(www.texture);
             photo = tt.EncodeToPNG();
@@ -1129,7 +1129,7 @@ public class Login : MonoBehaviour
     {
         WWW www = new WWW(Uri.EscapeUriString(url));
         yield return www;
-        if (www.isDone)
+        if (string.IsNullOrEmpty(www.error))
         {
             photo = www.texture.EncodeToPNG();
             Reg();
@@ -1145,7 +1145,7 @@ public class Login : MonoBehaviour
     {
         WWW www = new WWW(url);
         yield return www;
-        if (www.isDone)
+        if (string.IsNullOrEmpty(www.error))
         {
             photo = www.texture.EncodeToPNG();
             Reg();

@@ -256,7 +256,7 @@ public static class GameCenterManager
             {
                 account = a;
                 WWW photo = a == null ? null : new WWW(a.photo);
-                player = a == null ? null : new GK_Player { Alias = a.name, Id = a.id, SmallPhoto = photo.isDone ? photo.texture : null };
+                player = a == null ? null : new GK_Player { Alias = a.name, Id = a.id, SmallPhoto = photo.error == null ? photo.texture : null };
             }
             return player;
         }

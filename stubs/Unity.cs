@@ -309,10 +309,10 @@ namespace UnityEngine
         }
     }
 
-    // загрузка по http или file; isDone только при удачной загрузке
+    // загрузка по http или file; при неудаче текст ошибки в error
     public class WWW
     {
-        public bool isDone;
+        public string error;
         byte[] bytes;
 
         public WWW(string url)
@@ -320,10 +320,10 @@ namespace UnityEngine
             try
             {
                 bytes = url.StartsWith("file:") ? File.ReadAllBytes(new Uri(url).LocalPath) : new HttpClient().GetByteArrayAsync(url).Result;
-                isDone = true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                error = e.Message;
             }
         }
 
