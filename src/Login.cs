@@ -126,7 +126,7 @@ public class Login : MonoBehaviour
 
     void SocialServices()
     {
-        GooglePlayConnection.ActionConnectionResultReceived += ACRR;
+        GooglePlayConnection.ActionConnectionResultReceived += OnConnectionResultGPlus;
 
         bt_gameCenter.SetActive(false);
     }
@@ -279,7 +279,7 @@ public class Login : MonoBehaviour
         }
         vk.LoggedIn -= Vk_LoggedIn;
         vk.AccessDenied -= Vk_AccessDenied;
-        GooglePlayConnection.ActionConnectionResultReceived -= ACRR;
+        GooglePlayConnection.ActionConnectionResultReceived -= OnConnectionResultGPlus;
 
     }
 
@@ -464,12 +464,12 @@ public class Login : MonoBehaviour
                 if (hit.collider.gameObject == bt_mlog)
                 {
                     timeToReLogin = Time.time + 30f;
-                    bool isE = true;
+                    bool isFormValid = true;
                     if(iPass.text.Trim().Length < 5 || iLogin.text.Trim().Length < 3)
                     {
-                        isE = false;
+                        isFormValid = false;
                     }
-                    if (isE)
+                    if (isFormValid)
                     {
                         prov = "manual";
                         evt = "login";
@@ -936,7 +936,7 @@ public class Login : MonoBehaviour
         }
     }
 
-    void ACRR(GooglePlayConnectionResult result)
+    void OnConnectionResultGPlus(GooglePlayConnectionResult result)
     {
         if (result.code == GP_ConnectionResultCode.SUCCESS)
         {
@@ -1093,8 +1093,8 @@ public class Login : MonoBehaviour
         yield return www;
         if (string.IsNullOrEmpty(www.error))
         {         
-            Texture2D tt = QuadTexture(www.texture);
-            photo = tt.EncodeToPNG();
+            Texture2D square = QuadTexture(www.texture);
+            photo = square.EncodeToPNG();
             Reg();
         }
         else
@@ -1120,8 +1120,8 @@ public class Login : MonoBehaviour
             return input;
         }
         Texture2D output = new Texture2D(newSize, newSize);
-        Color[] vector = input.GetPixels(0, 0, newSize, newSize);
-        output.SetPixels(vector);
+        Color[] pixels = input.GetPixels(0, 0, newSize, newSize);
+        output.SetPixels(pixels);
         return output;
     }
 
