@@ -113,7 +113,7 @@ public static class Host
                 break;
             case "account":
                 Accounts.signedIn[w[1]] = new Account { id = w[2], photo = w[3] == "--" ? string.Empty : w[3], name = string.Join(" ", w.Skip(4)) };
-                if (w[1] == "gplus") SA.Common.Pattern.Singleton<GooglePlayConnection>.Instance.Connect();//плагин сам соединяется при входе
+                if (w[1] == "gplus") GooglePlayConnection.Instance.Connect();//плагин сам соединяется при входе
                 if (w[1] == "gamecenter") mt.isGameCenter = true;//Game Center уже впустил игрока
                 break;
         }

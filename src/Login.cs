@@ -198,9 +198,9 @@ public class Login : MonoBehaviour
         //вход фаебука
         if (!isFBdisabled)
         {
-            if (!SA.Common.Pattern.Singleton<SPFacebook>.Instance.IsInited)
+            if (!SPFacebook.Instance.IsInited)
             {
-                SA.Common.Pattern.Singleton<SPFacebook>.Instance.Init();
+                SPFacebook.Instance.Init();
             }
             SPFacebook.OnInitCompleteAction += OnInitFB;
             SPFacebook.OnAuthCompleteAction += OnAuthFB;
@@ -254,7 +254,7 @@ public class Login : MonoBehaviour
         reff.SetActive(true);
         prov = "fb";
         evt = "login";
-        SA.Common.Pattern.Singleton<SPFacebook>.Instance.Login(new string[] { "email,publish_actions,user_friends" });
+        SPFacebook.Instance.Login(new string[] { "email,publish_actions,user_friends" });
     }
 
    
@@ -271,7 +271,7 @@ public class Login : MonoBehaviour
         Fox.Instance.OnConnectionToServer -= onConnection;
         Fox.Instance.OnReciveDataSave -= OnReciveDataSave;
 
-        if (SA.Common.Pattern.Singleton<SPFacebook>.Instance != null)
+        if (SPFacebook.Instance != null)
         {
             SPFacebook.OnInitCompleteAction -= OnInitFB;
             SPFacebook.OnAuthCompleteAction -= OnAuthFB;
@@ -402,13 +402,13 @@ public class Login : MonoBehaviour
                     reff.SetActive(true);
                     prov = "fb";
                     evt = "reg";
-                    if (!SA.Common.Pattern.Singleton<SPFacebook>.Instance.IsLoggedIn)
+                    if (!SPFacebook.Instance.IsLoggedIn)
                     {
-                        SA.Common.Pattern.Singleton<SPFacebook>.Instance.Login(new string[] { "email,public_profile,user_friends" });
+                        SPFacebook.Instance.Login(new string[] { "email,public_profile,user_friends" });
                     }
                     else
                     {
-                        SA.Common.Pattern.Singleton<SPFacebook>.Instance.LoadUserData();
+                        SPFacebook.Instance.LoadUserData();
                     }
                 }
 
@@ -435,7 +435,7 @@ public class Login : MonoBehaviour
                     }
                     else
                     {
-                        SA.Common.Pattern.Singleton<GooglePlayConnection>.Instance.Connect();
+                        GooglePlayConnection.Instance.Connect();
                     }
                 }
 
@@ -518,17 +518,17 @@ public class Login : MonoBehaviour
 
     void OnInitFB()
     {
-        if (SA.Common.Pattern.Singleton<SPFacebook>.Instance.IsLoggedIn)
+        if (SPFacebook.Instance.IsLoggedIn)
         {
         }
     }
 
     void OnAuthFB(FB_Result result)
     {
-        if (SA.Common.Pattern.Singleton<SPFacebook>.Instance.IsLoggedIn)
+        if (SPFacebook.Instance.IsLoggedIn)
         {
             print("Вошли в FB: OnAuthFB");
-            SA.Common.Pattern.Singleton<SPFacebook>.Instance.LoadUserData();
+            SPFacebook.Instance.LoadUserData();
         }
         if (result.Error != null)
         {
@@ -541,16 +541,16 @@ public class Login : MonoBehaviour
     {
         if (result.Error == null)
         {
-            SA.Common.Pattern.Singleton<SPFacebook>.Instance.userInfo.LoadProfileImage(FB_ProfileImageSize.square);
+            SPFacebook.Instance.userInfo.LoadProfileImage(FB_ProfileImageSize.square);
 
-            id_ = "fb_id" + SA.Common.Pattern.Singleton<SPFacebook>.Instance.userInfo.Id;
+            id_ = "fb_id" + SPFacebook.Instance.userInfo.Id;
             login_ = id_;
             pass_ = mt.CalculateMD5Hash(id_ + "<PASSWORD_SALT>");
-            name_ = SA.Common.Pattern.Singleton<SPFacebook>.Instance.userInfo.Name;
+            name_ = SPFacebook.Instance.userInfo.Name;
 
             if (evt == "reg")
             {
-                string furl = SA.Common.Pattern.Singleton<SPFacebook>.Instance.userInfo.GetProfileUrl(FB_ProfileImageSize.large);
+                string furl = SPFacebook.Instance.userInfo.GetProfileUrl(FB_ProfileImageSize.large);
                StartCoroutine( LoadFBPhoto(furl));
             }
 
@@ -669,7 +669,7 @@ public class Login : MonoBehaviour
             }
             else
             {
-              SA.Common.Pattern.Singleton<GooglePlayConnection>.Instance.Connect();
+              GooglePlayConnection.Instance.Connect();
             }
         }
         if (autoLogin == "vk")
@@ -695,13 +695,13 @@ public class Login : MonoBehaviour
         {
             evt = "login";
             prov = "fb";
-            if (!SA.Common.Pattern.Singleton<SPFacebook>.Instance.IsLoggedIn)
+            if (!SPFacebook.Instance.IsLoggedIn)
             {
-                SA.Common.Pattern.Singleton<SPFacebook>.Instance.Login(new string[] { "email,public_profile,user_friends" });
+                SPFacebook.Instance.Login(new string[] { "email,public_profile,user_friends" });
             }
             else
             {
-                SA.Common.Pattern.Singleton<SPFacebook>.Instance.LoadUserData();
+                SPFacebook.Instance.LoadUserData();
             }
         }
 
@@ -882,7 +882,7 @@ public class Login : MonoBehaviour
                     reff.SetActive(true);
                     prov = "fb";
                     evt = "reg";
-                    SA.Common.Pattern.Singleton<SPFacebook>.Instance.Login(new string[] { "email,publish_actions,user_friends" });
+                    SPFacebook.Instance.Login(new string[] { "email,publish_actions,user_friends" });
                 }
 
                 if(prov == "manual")
@@ -1056,7 +1056,7 @@ public class Login : MonoBehaviour
     {
         if (!isLogging)
         {
-            GooglePlayerTemplate player = SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.player;
+            GooglePlayerTemplate player = GooglePlayManager.Instance.player;
 
             if (player != null)
             {

@@ -122,14 +122,6 @@ namespace ME.MSocial
     }
 }
 
-namespace SA.Common.Pattern
-{
-    public static class Singleton<T> where T : new()
-    {
-        public static T Instance = new T();
-    }
-}
-
 public class FB_Result
 {
     public string Error;
@@ -165,6 +157,7 @@ public class FB_UserInfo
 
 public class SPFacebook
 {
+    public static SPFacebook Instance = new SPFacebook();
     public static event Action OnInitCompleteAction;
     public static event Action<FB_Result> OnAuthCompleteAction;
     public static event Action<FB_Result> OnUserDataRequestCompleteAction;
@@ -206,6 +199,7 @@ public class GooglePlayConnectionResult
 
 public class GooglePlayConnection
 {
+    public static GooglePlayConnection Instance = new GooglePlayConnection();
     public static event Action<GooglePlayConnectionResult> ActionConnectionResultReceived;
 
     public void Connect()
@@ -224,6 +218,7 @@ public class GooglePlayerTemplate
 
 public class GooglePlayManager
 {
+    public static GooglePlayManager Instance = new GooglePlayManager();
     public GooglePlayerTemplate player
     {
         get
