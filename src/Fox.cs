@@ -17,9 +17,6 @@ public class Fox : MonoBehaviour
     public static bool isLoginUser;
     public static string loginUser;
     public static string passUser;
-    //действия, еще не сохраненные на сервере
-    public static List<SFSObject> ActionSaveList = new List<SFSObject>();
-    public static List<SFSObject> ActionSaveListGems = new List<SFSObject>();
 
     //ответы сервера
     public static SFSObject me;

@@ -96,11 +96,6 @@ public class Login : MonoBehaviour
 
     bool load;
 
-    void Awake()
-    {
-        int t = Fox.ActionSaveList.Count + Fox.ActionSaveListGems.Count;
-    }
-
     void Start()
     {
         loginID_ = SystemInfo.deviceUniqueIdentifier;
@@ -473,7 +468,6 @@ public class Login : MonoBehaviour
                     {
                         prov = "manual";
                         evt = "login";
-                        string name = iName.text.Trim();
                         string login = iLogin.text.Trim();
                         string pass = iPass.text.Trim();
 
@@ -801,7 +795,7 @@ public class Login : MonoBehaviour
         pass_ = mt.CalculateMD5Hash(loginID_);
 
         name_ = nameGuestInput.text.Trim().Replace("/", string.Empty).Replace("\\", string.Empty).Replace(":", string.Empty).Replace(";", string.Empty).Replace("<", string.Empty).Replace(">", string.Empty).Replace("?", string.Empty).Replace("%", string.Empty);
-        photo = selectedAvatar.texture.EncodeToPNG(); ;
+        photo = selectedAvatar.texture.EncodeToPNG();
         Reg();
     }
 
